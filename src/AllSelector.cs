@@ -1,0 +1,22 @@
+using System;
+using Org.BouncyCastle.Security.Certificates;
+using Org.BouncyCastle.X509.Store;
+
+namespace lib.rssp.exsig;
+
+/// <summary>
+/// Selector that accepts every object, for retrieving all entries from a BouncyCastle X509 store.
+/// </summary>
+public class AllSelector : IX509Selector , ICloneable
+{
+    public object Clone()
+    {
+        // Returns null rather than a copy.
+        return null;
+    }
+
+    public bool Match(object obj)
+    {
+        return true;
+    }
+}
