@@ -19,9 +19,6 @@ public class AlgorithmAttribute : Attribute
     public string xmlDigestMethod;
 
     public string bcSigner;
-    /// <summary>
-    /// The bcSigner argument is accepted but never stored, so the bcSigner field stays null.
-    /// </summary>
     public AlgorithmAttribute(string value, string mimeType, string oid, string xmlSignatureMethod,
         string xmlDigestMethod, string bcSigner)
     {
@@ -30,6 +27,7 @@ public class AlgorithmAttribute : Attribute
         this.oid = oid;
         this.xmlSignatureMethod = xmlSignatureMethod;
         this.xmlDigestMethod = xmlDigestMethod;
+        this.bcSigner = bcSigner;
     }
 
     public static AlgorithmAttribute Load(Algorithm algorithm)
@@ -63,6 +61,7 @@ public class AlgorithmAttr : Attribute
         this.oid = oid;
         this.xmlSignatureMethod = xmlSignatureMethod;
         this.xmlDigestMethod = xmlDigestMethod;
+        this.bcSigner = bcSigner;
     }
 
     /// <summary>

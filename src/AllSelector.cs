@@ -1,13 +1,13 @@
 using System;
 using Org.BouncyCastle.Security.Certificates;
-using Org.BouncyCastle.X509.Store;
+using Org.BouncyCastle.Utilities.Collections;
 
 namespace lib.rssp.exsig;
 
 /// <summary>
 /// Selector that accepts every object, for retrieving all entries from a BouncyCastle X509 store.
 /// </summary>
-public class AllSelector : IX509Selector , ICloneable
+public class AllSelector : ISelector<object>, ICloneable
 {
     public object Clone()
     {

@@ -56,7 +56,7 @@ public abstract class Profile
 
     [JsonProperty] public bool addRootCertificate;
 
-    [JsonProperty] public ITSAClient iTSAClient;
+    [JsonProperty] public ITsaClient iTSAClient;
 
     protected Profile(Algorithm algorithm)
     {
@@ -95,7 +95,7 @@ public abstract class Profile
         return hashList;
     }
 
-    public void SetTSAClient(ITSAClient tsaClient)
+    public void SetTSAClient(ITsaClient tsaClient)
     {
         this.iTSAClient = tsaClient;
     }
