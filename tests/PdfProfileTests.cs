@@ -33,11 +33,16 @@ public class PdfProfileTests : IDisposable
         public List<string> Pack() => Sign(pending);
     }
 
-    private static byte[] NewPdf(string text)
+    private static byte[] NewPdf(string text, string ownerPassword = null)
     {
         var output = new MemoryStream();
         var document = new Document();
-        PdfWriter.GetInstance(document, output);
+        var writer = PdfWriter.GetInstance(document, output);
+        if (ownerPassword != null)
+        {
+            writer.SetEncryption(null, Utils.StringToByteArray(ownerPassword), PdfWriter.AllowPrinting, PdfWriter.STRENGTH128BITS);
+        }
+
         document.Open();
         document.Add(new Paragraph(text));
         document.Close();
@@ -88,6 +93,16 @@ public class PdfProfileTests : IDisposable
         var contents = fields.GetSignatureDictionary(fields.GetSignatureNames()[0]).GetAsString(PdfName.Contents).GetOriginalBytes();
         var cms = new CmsSignedData(ContentInfo.GetInstance(new Asn1InputStream(contents).ReadObject()));
         Assert.Equal(ca.Root.SubjectDN, cms.GetCrls().EnumerateMatches(new AllSelector()).Single().IssuerDN);
+    }
+
+    [Fact]
+    public void ProtectedPdfOpensWithItsPassword()
+    {
+        var pdf = NewPdf("secret", "owner");
+        Assert.Throws<BadPasswordException>(() => NewProfile(PdfForm.B).Sign(new RemoteSigning(ca), new List<byte[]> { pdf }));
+        var profile = NewProfile(PdfForm.B);
+        profile.passwordList = new List<string> { "owner" };
+        Verified(profile.Sign(new RemoteSigning(ca), new List<byte[]> { pdf })[0]);
     }
 
     [Fact]
