@@ -56,7 +56,8 @@ public abstract class Profile
 
     [JsonProperty] public bool addRootCertificate;
 
-    [JsonProperty] public ITsaClient iTSAClient;
+    // The client's type is saved with it, so Sign<T> can restore the interface-typed field.
+    [JsonProperty(TypeNameHandling = TypeNameHandling.Auto)] public ITsaClient iTSAClient;
 
     protected Profile(Algorithm algorithm)
     {
@@ -189,7 +190,7 @@ public abstract class Profile
             }
             catch (Exception e)
             {
-                throw new System.Exception("Can't load revocation data");
+                throw new System.Exception("Can't load revocation data", e);
             }
         }
         catch (Exception e)

@@ -33,6 +33,14 @@ public class PdfProfileTests : IDisposable
         public List<string> Pack() => Sign(pending);
     }
 
+    /// <summary>A caller's own timestamp client, set with SetTSAClient.</summary>
+    private class UrlTsaClient : ITsaClient
+    {
+        public string Url;
+        public int GetTokenSizeEstimate() => 4096;
+        public byte[] GetTimeStampToken(PdfPkcs7 caller, byte[] imprint) => new TsaClientBouncyCastle(Url).GetTimeStampToken(caller, imprint);
+    }
+
     private static byte[] NewPdf(string text, string ownerPassword = null)
     {
         var output = new MemoryStream();
@@ -113,6 +121,10 @@ public class PdfProfileTests : IDisposable
         var signed = Profile.Sign<PdfProfile>(signing, temp);
         Assert.Equal(2, signed.Count);
         Assert.All(signed, pdf => Assert.NotNull(Verified(pdf).TimeStampToken));
+        var profile = new PdfProfile(PdfForm.T, Algorithm.SHA256);
+        profile.SetTSAClient(new UrlTsaClient { Url = ca.Url + "tsa" });
+        temp = profile.CreateTemporalFile(signing, new List<byte[]> { NewPdf("three") });
+        Assert.NotNull(Verified(Profile.Sign<PdfProfile>(signing, temp)[0]).TimeStampToken);
     }
 
     [Fact]
