@@ -36,8 +36,7 @@ public class AlgorithmAttribute : Attribute
         // only declared members.
         var memInfo = typeof(Algorithm).GetField(Enum.GetName(typeof(Algorithm), algorithm));
         // Null when the member has no AlgorithmAttribute.
-        var attributes = (AlgorithmAttribute)Attribute.GetCustomAttribute(memInfo, typeof(AlgorithmAttribute));
-        return attributes;
+        return (AlgorithmAttribute)Attribute.GetCustomAttribute(memInfo, typeof(AlgorithmAttribute));
     }
 }
 

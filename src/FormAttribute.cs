@@ -41,28 +41,24 @@ public class FormAttribute : Attribute
     public static FormAttribute Load(XmlForm form)
     {
         var memInfo = typeof(XmlForm).GetField(Enum.GetName(typeof(XmlForm), form));
-        var attributes = (FormAttribute)Attribute.GetCustomAttribute(memInfo, typeof(FormAttribute));
-        return attributes;
+        return (FormAttribute)Attribute.GetCustomAttribute(memInfo, typeof(FormAttribute));
     }
 
     public static FormAttribute Load(CAdESForm form)
     {
         var memInfo = typeof(CAdESForm).GetField(Enum.GetName(typeof(CAdESForm), form));
-        var attributes = (FormAttribute)Attribute.GetCustomAttribute(memInfo, typeof(FormAttribute));
-        return attributes;
+        return (FormAttribute)Attribute.GetCustomAttribute(memInfo, typeof(FormAttribute));
     }
 
     public static FormAttribute Load(PdfForm form)
     {
         var memInfo = typeof(PdfForm).GetField(Enum.GetName(typeof(PdfForm), form));
-        var attributes = (FormAttribute)Attribute.GetCustomAttribute(memInfo, typeof(FormAttribute));
-        return attributes;
+        return (FormAttribute)Attribute.GetCustomAttribute(memInfo, typeof(FormAttribute));
     }
 
     public static FormAttribute Load(OfficeForm form)
     {
         var memInfo = typeof(OfficeForm).GetField(Enum.GetName(typeof(OfficeForm), form));
-        var attributes = (FormAttribute)Attribute.GetCustomAttribute(memInfo, typeof(FormAttribute));
-        return attributes;
+        return (FormAttribute)Attribute.GetCustomAttribute(memInfo, typeof(FormAttribute));
     }
 }
