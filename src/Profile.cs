@@ -123,7 +123,7 @@ public abstract class Profile
 
             // The chain is built when the root certificate is wanted or when revocation data is
             // requested.
-            var revocation_ = addRootCertificate;
+            var buildChain = addRootCertificate;
             if (tsa)
             {
                 if (tsaData != null || iTSAClient != null)
@@ -136,15 +136,15 @@ public abstract class Profile
 
             if (revocation)
             {
-                if (!revocation_)
+                if (!buildChain)
                 {
-                    revocation_ = true;
+                    buildChain = true;
                 }
             }
 
             try
             {
-                if (revocation_)
+                if (buildChain)
                 {
                     var chain = new List<X509Certificate>();
                     // A single certificate is expanded to its full path and the list is replaced
@@ -160,11 +160,11 @@ public abstract class Profile
                     }
                     else
                     {
-                        var cFactory = new X509CertificateParser();
+                        var parser = new X509CertificateParser();
                         foreach (var cer in certificates)
                         {
                             chain.Add(
-                                cFactory.ReadCertificate(cer)
+                                parser.ReadCertificate(cer)
                             );
                         }
                     }
