@@ -136,10 +136,7 @@ public abstract class Profile
 
             if (revocation)
             {
-                if (!buildChain)
-                {
-                    buildChain = true;
-                }
+                buildChain = true;
             }
 
             try
