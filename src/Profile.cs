@@ -2,15 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
-using iTextSharp.text;
 using iTextSharp.text.pdf;
-using iTextSharp.text.pdf.security;
 using lib.rssp.sign;
 using lib.rssp.util;
 using Org.BouncyCastle.X509;
-using SigningMethodAsync = lib.rssp.sign.SigningMethodAsync;
-using SigningMethodSync = lib.rssp.sign.SigningMethodSync;
 
 namespace lib.rssp.exsig;
 
